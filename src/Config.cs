@@ -1,0 +1,64 @@
+using UnityEngine;
+
+public static class Config {
+    public static string cfgName = "configs/config";
+    public static JSONObject cfg;
+
+    /// <summary>
+    /// Never returns null. An empty name or a missing resource gives an empty JSON object.
+    /// </summary>
+    public static JSONObject loadCfgFile(string cfgName)
+    {
+        Debug.Log("call loadCfgFile: " + cfgName);
+
+        JSONObject result = null;
+        string sJson = "{}";
+
+        if (cfgName != null && cfgName != string.Empty)
+        {
+            // The name is a path under a Resources folder, without the file extension.
+            TextAsset txt = Resources.Load(cfgName, typeof(TextAsset)) as TextAsset;
+            if (txt != null)
+            {
+                sJson = txt.text;
+            }
+        }
+
+        result = new JSONObject(sJson);
+
+        return result;
+    }
+
+    public static void load()
+    {
+        Debug.Log("call load: " + cfgName);
+        cfg = loadCfgFile(cfgName);
+    }
+
+    public static JSONObject getJSON(string key)
+    {
+        // cfg stays null until load() has been called.
+        return cfg.GetField(key);
+    }
+
+    public static string get(string key)
+    {
+        return cfg.GetField(key).str;
+    }
+
+    /// <summary>
+    /// Strips parentheses and spaces, then needs three comma-separated numbers. Fewer parts throw
+    /// IndexOutOfRangeException.
+    /// </summary>
+    public static Vector3 parseStringToVector3(string s)
+    {
+        //befor parse:(-11,5.72512F,0)
+        //after parse: -11,5.72512F,0
+        s = s.Replace("(", string.Empty).Replace(")", string.Empty).Replace(" ", string.Empty);
+        string[] xyz = s.Split(',');
+        Vector3 v3 = new Vector3(float.Parse(xyz[0]), float.Parse(xyz[1]), float.Parse(xyz[2]));
+
+        return v3;
+    }
+
+}
