@@ -52,6 +52,17 @@ public class CMessageBox : MonoBehaviour {
 		}
 	}
 
+	/// <summary>
+	/// Shows the box with its current text until hide is called.
+	/// </summary>
+	public void show() {
+		show (null, -1f);
+	}
+
+	public void show(string text) {
+		show (text, -1f);
+	}
+
 	public void show(string text, float dur) {
 		CUtility.Log ("call show text:" + text);
 		transform.position = Vector2.zero;

@@ -1,0 +1,21 @@
+// The Player, the game's start: does the Unity player's part on the engine stand-in. It loads
+// Splash, then reads commands from standard input (see README).
+using System;
+using System.IO;
+
+public static class Program
+{
+    public static void Main()
+    {
+        for (string dir = AppContext.BaseDirectory; dir != null; dir = Path.GetDirectoryName(dir))
+            if (Directory.Exists(Path.Combine(dir, "Assets", "Resources")))
+            {
+                Environment.CurrentDirectory = dir;
+                break;
+            }
+        Commands.Start();
+        Commands commands = new Commands(Console.Out, true);
+        string line;
+        while ((line = Console.ReadLine()) != null && line.Trim() != "quit") commands.Execute(line);
+    }
+}
