@@ -99,7 +99,7 @@ namespace UnityEngine
 
         static float Deg(double rad)
         {
-            double d = Math.Round(rad * 180.0 / Math.PI % 360.0, 3);
+            double d = Math.Round(rad * 180.0 / Math.PI % 360.0, 3) + 0.0;
             if (d < 0) d += 360;
             if (d >= 360) d -= 360;
             return (float)d;

@@ -1,0 +1,127 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Each test starts the game as the Player does, on a copy of Assets/ in a temporary folder, and
+/// types the Player's commands (without real-time pacing).
+/// </summary>
+public abstract class GameTest : IDisposable
+{
+    static readonly string root;
+    protected readonly StringWriter log = new StringWriter();
+    readonly StringWriter output = new StringWriter();
+    protected readonly Commands player;
+
+    static GameTest()
+    {
+        string repo = AppContext.BaseDirectory;
+        while (!Directory.Exists(Path.Combine(repo, "Assets", "Resources"))) repo = Path.GetDirectoryName(repo);
+        string dir = Path.Combine(Path.GetTempPath(), "game-tests-" + Environment.ProcessId);
+        foreach (string f in Directory.GetFiles(Path.Combine(repo, "Assets"), "*", SearchOption.AllDirectories))
+        {
+            string to = Path.Combine(dir, Path.GetRelativePath(repo, f));
+            Directory.CreateDirectory(Path.GetDirectoryName(to));
+            File.Copy(f, to, true);
+        }
+        Environment.CurrentDirectory = dir;
+        Commands.Start();
+        root = dir;
+    }
+
+    protected GameTest()
+    {
+        Console.SetOut(log);
+        Engine.Reset();
+        PlayerPrefs.DeleteAll();
+        CAppConfig.stage.Clear();
+        Application.platform = RuntimePlatform.Android;
+        Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+        UnityEngine.Random.InitState(7);
+        player = new Commands(output, false);
+    }
+
+    protected static string TasksDir => Path.Combine(root, "Assets", "Resources", "tasks");
+
+    /// <summary>Loads Splash as the Player's start does, then types the commands.</summary>
+    protected void Start(params string[] commands)
+    {
+        SceneManager.LoadScene("Splash");
+        Engine.Step();
+        Do(commands);
+    }
+
+    protected void Do(params string[] commands)
+    {
+        foreach (string c in commands) player.Execute(c);
+    }
+
+    protected string Show()
+    {
+        output.GetStringBuilder().Clear();
+        player.Execute("show");
+        return output.ToString();
+    }
+
+    protected static string Scene => SceneManager.GetActiveScene().name;
+    protected static T Find<T>(string name) => GameObject.Find(name).GetComponent<T>();
+
+    protected static bool Played(string sound)
+    {
+        Transform t = AudioManager.instance.transform.Cast<Transform>().First(c => c.name.EndsWith("_" + sound));
+        return t.GetComponent<AudioSource>().isPlaying;
+    }
+
+    /// <summary>Runs frames until the condition holds, letting real time pass for background fetches.</summary>
+    protected static void WaitFor(Func<bool> condition)
+    {
+        for (int i = 0; i < 500 && !condition(); i++)
+        {
+            Engine.Step();
+            Thread.Sleep(5);
+        }
+        Assert.True(condition());
+    }
+
+    public void Dispose()
+    {
+        Engine.Reset();
+    }
+}
+
+/// <summary>Serves a remote ad config on the address that configs/config.json names.</summary>
+public sealed class ConfigServer : IDisposable
+{
+    readonly HttpListener listener = new HttpListener();
+
+    public ConfigServer(string body)
+    {
+        string url = new JSONObject(File.ReadAllText("Assets/Resources/configs/config.json")).GetField("cfgUrl").str;
+        listener.Prefixes.Add(url.Substring(0, url.IndexOf('/', 8) + 1));
+        listener.Start();
+        listener.BeginGetContext(Serve, body);
+    }
+
+    void Serve(IAsyncResult ar)
+    {
+        try
+        {
+            HttpListenerContext ctx = listener.EndGetContext(ar);
+            byte[] data = Encoding.UTF8.GetBytes((string)ar.AsyncState);
+            ctx.Response.OutputStream.Write(data, 0, data.Length);
+            ctx.Response.Close();
+            listener.BeginGetContext(Serve, ar.AsyncState);
+        }
+        catch (Exception) { }
+    }
+
+    public void Dispose() => listener.Close();
+}
