@@ -74,11 +74,10 @@ public abstract class GameTest : IDisposable
     protected static string Scene => SceneManager.GetActiveScene().name;
     protected static T Find<T>(string name) => GameObject.Find(name).GetComponent<T>();
 
-    protected static bool Played(string sound)
-    {
-        Transform t = AudioManager.instance.transform.Cast<Transform>().First(c => c.name.EndsWith("_" + sound));
-        return t.GetComponent<AudioSource>().isPlaying;
-    }
+    /// <summary>Whether AudioManager was asked for the sound since the log was last cleared.</summary>
+    protected bool Played(string sound) => log.ToString().Contains("call PlaySound _name:" + sound + "\n");
+
+    protected void ClearLog() => log.GetStringBuilder().Clear();
 
     /// <summary>Runs frames until the condition holds, letting real time pass for background fetches.</summary>
     protected static void WaitFor(Func<bool> condition)

@@ -21,8 +21,6 @@ public class StartTests : GameTest
         Assert.Equal(5, AudioManager.instance.transform.childCount);
         AudioManager.instance.audioMixer.GetFloat("musicVolume", out float db);
         Assert.Equal(-60f, db);
-        WaitFor(() => log.ToString().Contains("Error: "));
-        Assert.False(AdsManager.instance.isExtConfigLoaded);
         Assert.False(Played("bg"));
 
         Do("wait 1.1");
@@ -30,6 +28,8 @@ public class StartTests : GameTest
         Assert.True(Played("bg"));
         Assert.Contains("showBannerForScene: start", log.ToString());
         Assert.Contains("showInterstitialForScene: start", log.ToString());
+        WaitFor(() => log.ToString().Contains("Error: "));
+        Assert.False(AdsManager.instance.isExtConfigLoaded);
         Assert.Empty(Engine.errors);
     }
 
