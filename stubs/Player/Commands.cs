@@ -70,7 +70,7 @@ public class Commands
     void Press(string name)
     {
         Button b = GameObject.Find(name)?.GetComponent<Button>();
-        if (b == null || !b.interactable) output.WriteLine("| no button " + name);
+        if (b == null || !b.interactable || !OnScreen(b.transform)) output.WriteLine("| no button " + name + " on screen");
         else Engine.Call(b.onClick.Invoke);
     }
 
@@ -102,6 +102,12 @@ public class Commands
         return true;
     }
 
+    static bool OnScreen(Transform t)
+    {
+        Vector3 p = Camera.main.WorldToScreenPoint(t.position);
+        return p.x >= 0 && p.y >= 0 && p.x <= Screen.width && p.y <= Screen.height;
+    }
+
     static string Path(Transform t)
     {
         string p = t.name;
@@ -116,7 +122,7 @@ public class Commands
             if (Visible(t.transform) && t.GetComponentInParentBox() == null && t.text.Length > 0) output.WriteLine("| text " + Path(t.transform) + ": " + t.text);
         foreach (CMessageBox box in Object.FindObjectsOfType<CMessageBox>())
             if (Visible(box.transform)) output.WriteLine("| box " + box.name + ": " + box.transform.Find("msgText").GetComponent<Text>().text);
-        string buttons = string.Join(" ", Object.FindObjectsOfType<Button>().Where(b => Visible(b.transform)).Select(b => b.name));
+        string buttons = string.Join(" ", Object.FindObjectsOfType<Button>().Where(b => Visible(b.transform) && OnScreen(b.transform)).Select(b => b.name));
         output.WriteLine("| buttons: " + buttons);
         foreach (Slider s in Object.FindObjectsOfType<Slider>()) output.WriteLine("| slider " + s.name + ": " + s.value.ToString(CultureInfo.InvariantCulture));
         foreach (Toggle t in Object.FindObjectsOfType<Toggle>()) output.WriteLine("| toggle " + t.name + ": " + t.isOn);
