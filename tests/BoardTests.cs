@@ -5,42 +5,6 @@ using Xunit;
 
 public class BoardTests : GameTest
 {
-    static Vector2 Screen(Vector3 world) => Camera.main.WorldToScreenPoint(world);
-    static Vector2 Grab(CFigure f) => Screen(f.transform.Find("fills").GetChild(0).position);
-    static string At(Vector2 p) => Math.Round(p.x) + " " + Math.Round(p.y);
-    static bool Same(Quaternion a, Quaternion b) =>
-        Vector3.Distance(a * Vector3.right, b * Vector3.right) < 1e-3f && Vector3.Distance(a * Vector3.up, b * Vector3.up) < 1e-3f;
-    static Quaternion Solved(CFigure f) => Quaternion.Euler(CUtility.parseStringToVector3(f.data.GetField("rot").str));
-    static Vector2 Target(CFigure f) => CUtility.parseStringToVector2(f.data.GetField("target").str);
-
-    void Tap(CFigure f) => Do("down " + At(Grab(f)), "up " + At(Grab(f)));
-
-    /// <summary>Mirrors and turns the figure by input until it faces as solved, then drags it into place.</summary>
-    void Place(CFigure f)
-    {
-        if (Math.Abs((f.transform.rotation * Vector3.forward).z - (Solved(f) * Vector3.forward).z) > 0.5f)
-        {
-            Tap(f);
-            Do("press btnMirror", "wait 0.5");
-            if (f.isSelected) Tap(f);
-            Do("wait 0.5");
-        }
-        for (int i = 0; i < 4 && !Same(f.transform.rotation, Solved(f)); i++)
-        {
-            Tap(f);
-            Tap(f);
-            Do("wait 0.5");
-        }
-        Assert.True(Same(f.transform.rotation, Solved(f)));
-        Vector2 from = Grab(f);
-        Vector2 to = from + Target(f) - (Vector2)f.transform.localPosition;
-        Do("down " + At(from), "move " + At((from + to) / 2), "move " + At(to), "wait 0.5", "up " + At(to), "wait 0.6");
-    }
-
-    CFigure[] Figures() => UnityEngine.Object.FindObjectsOfType<CFigure>().Where(f => f.name.StartsWith("Figure_")).ToArray();
-
-    void OpenLevel1() => Start("wait 2.2", "scene List", "press level1", "wait 0.6");
-
     [Fact]
     public void PlaySolvesTheFirstLevelByInput()
     {
@@ -73,8 +37,6 @@ public class BoardTests : GameTest
         Assert.Empty(Engine.errors);
     }
 
-    CFigure Figure(int n) => Find<CFigure>("Figure_" + n);
-    static Vector2 Pos(CFigure f) => f.transform.localPosition;
 
     [Fact]
     public void TouchDragStopsShortOfTheEdgeAndDropPullsBackIn()

@@ -17,6 +17,7 @@ using Xunit;
 public abstract class GameTest : IDisposable
 {
     static readonly string root;
+    protected static readonly string Repo;
     protected readonly StringWriter log = new StringWriter();
     readonly StringWriter output = new StringWriter();
     protected readonly Commands player;
@@ -33,6 +34,7 @@ public abstract class GameTest : IDisposable
             File.Copy(f, to, true);
         }
         Environment.CurrentDirectory = dir;
+        Repo = repo;
         Commands.Start();
         root = dir;
     }
@@ -89,6 +91,45 @@ public abstract class GameTest : IDisposable
         }
         Assert.True(condition());
     }
+
+    protected static Vector2 Screen(Vector3 world) => Camera.main.WorldToScreenPoint(world);
+    protected static Vector2 Grab(CFigure f) => Screen(f.transform.Find("fills").GetChild(0).position);
+    protected static string At(Vector2 p) => Math.Round(p.x) + " " + Math.Round(p.y);
+    protected static bool Same(Quaternion a, Quaternion b) =>
+        Vector3.Distance(a * Vector3.right, b * Vector3.right) < 1e-3f && Vector3.Distance(a * Vector3.up, b * Vector3.up) < 1e-3f;
+    protected static Quaternion Solved(CFigure f) => Quaternion.Euler(CUtility.parseStringToVector3(f.data.GetField("rot").str));
+    protected static Vector2 Target(CFigure f) => CUtility.parseStringToVector2(f.data.GetField("target").str);
+
+    protected void Tap(CFigure f) => Do("down " + At(Grab(f)), "up " + At(Grab(f)));
+
+    /// <summary>Mirrors and turns the figure by input until it faces as solved, then drags it into place.</summary>
+    protected void Place(CFigure f)
+    {
+        if (Math.Abs((f.transform.rotation * Vector3.forward).z - (Solved(f) * Vector3.forward).z) > 0.5f)
+        {
+            Tap(f);
+            Do("press btnMirror", "wait 0.5");
+            if (f.isSelected) Tap(f);
+            Do("wait 0.5");
+        }
+        for (int i = 0; i < 4 && !Same(f.transform.rotation, Solved(f)); i++)
+        {
+            Tap(f);
+            Tap(f);
+            Do("wait 0.5");
+        }
+        Assert.True(Same(f.transform.rotation, Solved(f)));
+        Vector2 from = Grab(f);
+        Vector2 to = from + Target(f) - (Vector2)f.transform.localPosition;
+        Do("down " + At(from), "move " + At((from + to) / 2), "move " + At(to), "wait 0.5", "up " + At(to), "wait 0.6");
+    }
+
+    protected CFigure[] Figures() => UnityEngine.Object.FindObjectsOfType<CFigure>().Where(f => f.name.StartsWith("Figure_")).ToArray();
+
+    protected void OpenLevel1() => Start("wait 2.2", "scene List", "press level1", "wait 0.6");
+
+    protected CFigure Figure(int n) => Find<CFigure>("Figure_" + n);
+    protected static Vector2 Pos(CFigure f) => f.transform.localPosition;
 
     public void Dispose()
     {
