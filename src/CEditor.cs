@@ -212,6 +212,25 @@ public class CEditor : MonoBehaviour {
 
 	public void onOpenButtonClick(){
 	CUtility.Log("call onOpenButtonClick");
+		string fileExt = ".json";
+		string filename = this.inpTaskFilename.text;
+		if(filename.Length>0){
+			if(!filename.Contains(fileExt)){
+				filename += fileExt;
+			}
+			// The board and figures come from the file as in play; the editor's fields then take
+			// its values, so that saving again writes the same task.
+			string dir = this.ddFoldersList.options[this.ddFoldersList.value].text;
+			this.cGame.loadTaskFromText(System.IO.File.ReadAllText(this.tasks_path + dir + @"/" + filename));
+			JSONObject cfg = this.cGame.getTaskCfg();
+			this.board = this.cGame.board;
+			this.boardRows = (int)cfg.GetField("rows").i;
+			this.boardY = (int)cfg.GetField("y").i;
+			this.inpBoardYpos.text = this.boardY.ToString();
+			this.tglFigScaling.isOn = cfg.GetField("scaling").b;
+		}else{
+			this.cMsgBox.show("Warning!!!\n\nTask filename is empty!", 1f);
+		}
 	}
 
 	private void selectFolderByName(string name){

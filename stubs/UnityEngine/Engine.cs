@@ -103,7 +103,7 @@ namespace UnityEngine
                 t.gameObject.destroyed = true;
                 foreach (Component comp in t.gameObject.components) comp.destroyed = true;
             }
-            (go.transform.parentT != null ? go.transform.parentT.children : roots).Remove(go.transform);
+            (go.transform.parentT is not null ? go.transform.parentT.children : roots).Remove(go.transform);
         }
 
         /// <summary>Deep copy of the hierarchy; references inside the copy point into the copy.</summary>
@@ -133,7 +133,7 @@ namespace UnityEngine
             GameObject go = new GameObject(src.name) { tag = src.tag, activeSelfFlag = src.activeSelfFlag };
             map[src] = go;
             map[src.transform] = go.transform;
-            if (parent != null) go.transform.SetParent(parent, false);
+            if (parent is not null) go.transform.SetParent(parent, false);
             go.transform.localPosition = src.transform.localPosition;
             go.transform.localRotation = src.transform.localRotation;
             go.transform.localScale = src.transform.localScale;
