@@ -192,12 +192,6 @@ namespace UnityEngine
             return co;
         }
 
-        internal static void StopCoroutines(MonoBehaviour owner, IEnumerator routine)
-        {
-            foreach (Coroutine co in coroutines)
-                if (co.owner == owner && (routine == null || co.routine == routine)) co.done = true;
-        }
-
         static void Advance(Coroutine co)
         {
             co.frame = Time.frameCount;

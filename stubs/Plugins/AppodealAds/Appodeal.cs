@@ -67,8 +67,6 @@ namespace AppodealAds.Unity.Api
             });
         }
 
-        public static bool isLoaded(int adTypes) => (AdEvents.Host.loaded & adTypes) != 0;
-
         /// <summary>Shows the first loaded type among those asked for; false when none is loaded.</summary>
         public static bool show(int adTypes)
         {

@@ -70,11 +70,9 @@ namespace GoogleMobileAds.Api
     /// <summary>A loaded banner is shown until hidden.</summary>
     public class BannerView : AdView
     {
-        public AdSize Size { get; }
-        public AdPosition Position { get; }
         public bool Visible { get; private set; }
 
-        public BannerView(string adUnitId, AdSize adSize, AdPosition position) : base(adUnitId) { Size = adSize; Position = position; }
+        public BannerView(string adUnitId, AdSize adSize, AdPosition position) : base(adUnitId) { }
 
         protected override void Loaded() { Visible = true; base.Loaded(); }
         public void Show() => Visible = loaded;
