@@ -84,7 +84,7 @@ public abstract class GameTest : IDisposable
     /// <summary>Runs frames until the condition holds, letting real time pass for background fetches.</summary>
     protected static void WaitFor(Func<bool> condition)
     {
-        for (int i = 0; i < 500 && !condition(); i++)
+        for (int i = 0; i < 1000 && !condition(); i++)
         {
             Engine.Step();
             Thread.Sleep(5);

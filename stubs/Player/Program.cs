@@ -16,6 +16,10 @@ public static class Program
         Commands.Start();
         Commands commands = new Commands(Console.Out, true);
         string line;
-        while ((line = Console.ReadLine()) != null && line.Trim() != "quit") commands.Execute(line);
+        while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
+        {
+            try { commands.Execute(line); }
+            catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is ArgumentException) { Console.WriteLine("| cannot read: " + line); }
+        }
     }
 }
