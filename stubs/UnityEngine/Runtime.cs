@@ -18,7 +18,6 @@ namespace UnityEngine
 
     public struct Touch
     {
-        public int fingerId;
         public Vector2 position;
         public TouchPhase phase;
     }
@@ -39,7 +38,6 @@ namespace UnityEngine
 
         public static bool GetMouseButtonDown(int button) => button == 0 && down;
         public static bool GetMouseButtonUp(int button) => button == 0 && up;
-        public static bool GetMouseButton(int button) => button == 0 && held;
         public static bool GetKeyDown(KeyCode key) => keysDown.Contains(key);
         public static int touchCount => touchList.Count;
         public static Touch GetTouch(int index) => touchList[index];
@@ -166,11 +164,8 @@ namespace UnityEngine
     {
         static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
         readonly Task<string> task;
-        public string url { get; }
-
         public WWW(string url)
         {
-            this.url = url;
             task = client.GetStringAsync(url);
         }
 
