@@ -24,8 +24,7 @@ public abstract class GameTest : IDisposable
 
     static GameTest()
     {
-        string repo = AppContext.BaseDirectory;
-        while (!Directory.Exists(Path.Combine(repo, "Assets", "Resources"))) repo = Path.GetDirectoryName(repo);
+        string repo = Program.RepoRoot();
         string dir = Path.Combine(Path.GetTempPath(), "game-tests-" + Environment.ProcessId);
         foreach (string f in Directory.GetFiles(Path.Combine(repo, "Assets"), "*", SearchOption.AllDirectories))
         {

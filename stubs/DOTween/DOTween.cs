@@ -113,8 +113,7 @@ namespace DG.Tweening
         internal static Tweener To(UnityEngine.Object target, Func<Vector3> get, Action<Vector3> set, Vector3 end, float duration)
         {
             Vector3 start = default;
-            Tweener tw = null;
-            tw = new Tweener { target = target, duration = duration };
+            Tweener tw = new Tweener { target = target, duration = duration };
             tw.begin = () => { start = get(); if (tw.relative) end += start; };
             tw.apply = t => set(t >= 1f ? end : start + (end - start) * t);
             return Add(tw);

@@ -102,6 +102,14 @@ public class Commands
         return true;
     }
 
+    /// <summary>Whether the object is part of a message box (its texts are shown with the box).</summary>
+    static bool InBox(Transform t)
+    {
+        for (; t != null; t = t.parent)
+            if (t.GetComponent<CMessageBox>() != null) return true;
+        return false;
+    }
+
     static bool OnScreen(Transform t)
     {
         Vector3 p = Camera.main.WorldToScreenPoint(t.position);
@@ -119,7 +127,7 @@ public class Commands
     {
         output.WriteLine("| scene " + SceneManager.GetActiveScene().name);
         foreach (Text t in Object.FindObjectsOfType<Text>())
-            if (Visible(t.transform) && t.GetComponentInParentBox() == null && t.text.Length > 0) output.WriteLine("| text " + Path(t.transform) + ": " + t.text);
+            if (Visible(t.transform) && !InBox(t.transform) && t.text.Length > 0) output.WriteLine("| text " + Path(t.transform) + ": " + t.text);
         foreach (CMessageBox box in Object.FindObjectsOfType<CMessageBox>())
             if (Visible(box.transform)) output.WriteLine("| box " + box.name + ": " + box.transform.Find("msgText").GetComponent<Text>().text);
         string buttons = string.Join(" ", Object.FindObjectsOfType<Button>().Where(b => Visible(b.transform) && OnScreen(b.transform)).Select(b => b.name));
@@ -141,12 +149,3 @@ public class Commands
     }
 }
 
-static class ShowExtensions
-{
-    public static CMessageBox GetComponentInParentBox(this Component c)
-    {
-        for (Transform t = c.transform; t != null; t = t.parent)
-            if (t.GetComponent<CMessageBox>() is CMessageBox b) return b;
-        return null;
-    }
-}

@@ -5,14 +5,18 @@ using System.IO;
 
 public static class Program
 {
-    public static void Main()
+    /// <summary>The nearest folder above the program that holds Assets/Resources, or null.</summary>
+    public static string RepoRoot()
     {
         for (string dir = AppContext.BaseDirectory; dir != null; dir = Path.GetDirectoryName(dir))
-            if (Directory.Exists(Path.Combine(dir, "Assets", "Resources")))
-            {
-                Environment.CurrentDirectory = dir;
-                break;
-            }
+            if (Directory.Exists(Path.Combine(dir, "Assets", "Resources"))) return dir;
+        return null;
+    }
+
+    public static void Main()
+    {
+        string root = RepoRoot();
+        if (root != null) Environment.CurrentDirectory = root;
         Commands.Start();
         Commands commands = new Commands(Console.Out, true);
         string line;

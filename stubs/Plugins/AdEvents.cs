@@ -7,9 +7,8 @@ using UnityEngine;
 public class AdEvents : MonoBehaviour
 {
     static AdEvents host;
-    readonly List<Action> queue = new List<Action>();
-    readonly List<int> queuedAt = new List<int>();
-    internal int initialized, loaded, failed, bannerShown;
+    readonly List<(Action action, int frame)> queue = new List<(Action, int)>();
+    internal int loaded, bannerShown;
     internal object interstitialListener, videoListener, bannerListener;
 
     internal static AdEvents Host
@@ -29,19 +28,16 @@ public class AdEvents : MonoBehaviour
     /// <summary>Runs the action on the next frame.</summary>
     internal static void Later(Action action)
     {
-        Host.queue.Add(action);
-        Host.queuedAt.Add(Time.frameCount);
+        Host.queue.Add((action, Time.frameCount));
     }
 
     void Update()
     {
         for (int k = 0; k < queue.Count; k++)
         {
-            if (queuedAt[k] >= Time.frameCount) continue;
-            Action a = queue[k];
-            queue.RemoveAt(k);
-            queuedAt.RemoveAt(k);
-            k--;
+            if (queue[k].frame >= Time.frameCount) continue;
+            Action a = queue[k].action;
+            queue.RemoveAt(k--);
             Engine.Call(a);
         }
     }

@@ -41,7 +41,6 @@ namespace AppodealAds.Unity.Api
         public static void initialize(string appKey, int adTypes)
         {
             Appodeal.appKey = appKey ?? "";
-            AdEvents.Host.initialized |= adTypes;
             load(adTypes);
         }
 
@@ -51,7 +50,7 @@ namespace AppodealAds.Unity.Api
             {
                 AdEvents host = AdEvents.Host;
                 bool ok = appKey.Length > 0;
-                if (ok) host.loaded |= adTypes; else host.failed |= adTypes;
+                if (ok) host.loaded |= adTypes;
                 if ((adTypes & INTERSTITIAL) != 0 && host.interstitialListener is IInterstitialAdListener i)
                 {
                     if (ok) i.onInterstitialLoaded(false); else i.onInterstitialFailedToLoad();
