@@ -561,13 +561,14 @@ public class CGame : MonoBehaviour, IPointerDownHandler {
         figure.transform.localScale = Vector2.one;
         
         // The ghost hint is placed at the solved position and rotation, drawn semi-transparent,
-        // and has no fills, so it cannot be captured or overlap anything.
+        // and has no fills and does not snap, so it cannot be captured or overlap anything.
         figure.transform.localPosition = CUtility.parseStringToVector2(json.GetField("target").ToString());
         Vector3 rot = CUtility.parseStringToVector3(json.GetField("rot").ToString());
         figure.transform.eulerAngles = rot;
         CFigure figComp = figure.GetComponent<CFigure>();
         figComp.setElementColor(figComp.getFigure(), "FFFFFF77");
         figComp.destroyFills();
+        figComp.setDisableFindNearCell(true);
         
         Sequence moveSequence = DOTween.Sequence();
         var img = figComp.getFigure().GetComponent<Image>();

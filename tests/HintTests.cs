@@ -20,6 +20,8 @@ public class HintTests : GameTest
         Assert.True(hinted.isSelected);
         Assert.True(Played("magic"));
         Assert.Contains("txtCoins/Val: 19", Show());
+        Do("wait 0.5");
+        Assert.Empty(Engine.errors);
         Do("press btnHint", "wait 3.5");
         Assert.Null(Ghost());
         Assert.Equal(19, PlayerPrefs.GetInt("coins"));
