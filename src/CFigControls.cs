@@ -93,17 +93,16 @@ public class CFigControls : MonoBehaviour {
 					}
 				}
 			}else{
-				// At full scale, only the button offsets are mirrored to the other side of the
-				// figure, instead of moving the whole group.
+				// At full scale, only the button offsets of the layout in use are mirrored to the
+				// other side of the figure, instead of moving the whole group.
 				float x2 = (this.rt.rect.size.x / 2) - this.transform.localPosition.x;
-				if (x2 < 110) {
+				if (x2 < 110 && ((cc.angle % 180) == 0 || cc.disableCtrlRotate)) {
 					this.btns[0].transform.localPosition = new Vector2(-cc.ctrl_hor_pos[0].x, cc.ctrl_hor_pos[0].y);
 					this.btns[1].transform.localPosition = new Vector2(-cc.ctrl_hor_pos[1].x, cc.ctrl_hor_pos[1].y);
 				}
 				float y2 = (this.rt.rect.size.y / 2) - this.transform.localPosition.y;
-				// The vertical mirror is skipped when rotation handling is disabled, since the
-				// horizontal layout applies then.
-				if (y2 < 110 && !cc.disableCtrlRotate) {
+				// The vertical mirror applies only when the vertical layout is in use.
+				if (y2 < 110 && (cc.angle % 180) != 0 && !cc.disableCtrlRotate) {
 					this.btns[0].transform.localPosition = new Vector2(cc.ctrl_vert_pos[0].x, -cc.ctrl_vert_pos[0].y);
 					this.btns[1].transform.localPosition = new Vector2(cc.ctrl_vert_pos[1].x, -cc.ctrl_vert_pos[1].y);
 				}

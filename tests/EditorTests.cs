@@ -40,6 +40,10 @@ public class EditorTests : GameTest
         Do("press btnDelete", "wait 0.5");
         Assert.Null(GameObject.Find("Figure_1"));
         Assert.Equal(0f, Find<CanvasGroup>("figControls").alpha);
+        Do("set inpBoardYpos 800", "wait 0.1");
+        Tap(Figure(2));
+        Do("wait 0.5");
+        Assert.Equal(Figure(2).ctrl_hor_pos[0], (Vector2)GameObject.Find("btnRotate").transform.localPosition);
         Do("press btnHome");
         Assert.Equal("Menu", Scene);
     }
