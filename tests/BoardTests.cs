@@ -155,6 +155,9 @@ public class BoardTests : GameTest
         Assert.Equal(p, Pos(Figure(2)));
         Do("press btnResume", "wait 0.5");
         Assert.DoesNotContain("box MessageBox2", Show());
+        Do("key Escape", "press btnResume", "key Escape", "wait 0.5");
+        Assert.Contains(" btnResume", Show());
+        Do("press btnResume", "wait 0.5");
         Do("press btnHome", "press btnReload", "wait 0.6");
         Assert.Equal("Board", Scene);
         Assert.False(Solved());
