@@ -262,11 +262,11 @@ public class CFigure : MonoBehaviour {
 
     public void rotateFigure() {
         CUtility.Log("call rotateFigure");
-        // The unlock coroutine is started on every call, including calls made while the figure is
-        // locked. A pending one can therefore release the lock set by a later rotation.
-        StartCoroutine(coUnlockFigure());
+        // The unlock coroutine is started only with a rotation, so calls made while the figure is
+        // locked leave no pending one that could release the lock set by a later rotation.
         if(!locked) {
             locked = true;
+            StartCoroutine(coUnlockFigure());
             if(!isDisableCtrlRotate) {
                 cFigControls.show(false);
             }        
@@ -286,9 +286,9 @@ public class CFigure : MonoBehaviour {
 
     public void flipFigure() {
         CUtility.Log("call flipFigure");
-        StartCoroutine(coUnlockFigure());
         if(!locked) {
             locked = true;
+            StartCoroutine(coUnlockFigure());
             if(!isDisableCtrlRotate) {
                 cFigControls.show(false);
             }        

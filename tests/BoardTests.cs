@@ -137,6 +137,10 @@ public class BoardTests : GameTest
         Tap(g);
         Do("wait 0.6");
         Assert.True(Pos(g).x + g.getFigureSize().x / 2 <= 540);
+        Quaternion turned = g.transform.rotation;
+        for (int i = 0; i < 5; i++) Tap(g);
+        Do("wait 1");
+        Assert.True(Same(g.transform.rotation, turned * Quaternion.Euler(0, 0, 180)));
     }
 
     bool Solved() => Figures().All(f => Vector2.Distance(Pos(f), Target(f)) < 1 && f.transform.localScale.x == 1);
