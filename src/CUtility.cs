@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine;
 
 public static class CUtility {
@@ -64,8 +65,8 @@ public static class CUtility {
 	}
 
 	/// <summary>
-	/// Strips parentheses, spaces and quotes, so "(471.5, 38.5)" becomes x 471.5, y 38.5. Fewer
-	/// than two parts throws.
+	/// Strips parentheses, spaces and quotes, so "(471.5, 38.5)" becomes x 471.5, y 38.5, read with
+	/// a dot for decimals on any device locale. Fewer than two parts throws.
 	/// </summary>
 	public static Vector2 parseStringToVector2(string s)
 	{
@@ -73,21 +74,22 @@ public static class CUtility {
         //sinput: "(471.5, 38.5)"
         s = s.Replace("(", string.Empty).Replace(")", string.Empty).Replace(" ", string.Empty).Replace("\"", string.Empty);
         string[] xy = s.Split(',');
-		Vector2 v2 = new Vector2(float.Parse(xy[0]), float.Parse(xy[1]));
+		Vector2 v2 = new Vector2(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture));
 
 		return v2;
 	}
 
 	/// <summary>
-	/// Needs three comma-separated parts after stripping. Fewer throws IndexOutOfRangeException.
+	/// Needs three comma-separated parts after stripping, read with a dot for decimals on any device
+	/// locale. Fewer throws IndexOutOfRangeException.
 	/// </summary>
 	public static Vector3 parseStringToVector3(string s)
 	{
 		//before parse: (-11,5.72512F,0)
-		//after  parse: -11,5.72512F,0
-        s = s.Replace("(", string.Empty).Replace(")", string.Empty).Replace(" ", string.Empty).Replace("\"", string.Empty);
+		//after  parse: -11,5.72512,0
+        s = s.Replace("(", string.Empty).Replace(")", string.Empty).Replace(" ", string.Empty).Replace("\"", string.Empty).Replace("F", string.Empty);
         string[] xyz = s.Split(',');
-		Vector3 v3 = new Vector3(float.Parse(xyz[0]), float.Parse(xyz[1]), float.Parse(xyz[2]));
+		Vector3 v3 = new Vector3(float.Parse(xyz[0], CultureInfo.InvariantCulture), float.Parse(xyz[1], CultureInfo.InvariantCulture), float.Parse(xyz[2], CultureInfo.InvariantCulture));
 
 		return v3;
 	}

@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine;
 
 public static class Config {
@@ -47,16 +48,16 @@ public static class Config {
     }
 
     /// <summary>
-    /// Strips parentheses and spaces, then needs three comma-separated numbers. Fewer parts throw
-    /// IndexOutOfRangeException.
+    /// Strips parentheses, spaces and the F suffix, then needs three comma-separated numbers, read
+    /// with a dot for decimals on any device locale. Fewer parts throw IndexOutOfRangeException.
     /// </summary>
     public static Vector3 parseStringToVector3(string s)
     {
         //befor parse:(-11,5.72512F,0)
-        //after parse: -11,5.72512F,0
-        s = s.Replace("(", string.Empty).Replace(")", string.Empty).Replace(" ", string.Empty);
+        //after parse: -11,5.72512,0
+        s = s.Replace("(", string.Empty).Replace(")", string.Empty).Replace(" ", string.Empty).Replace("F", string.Empty);
         string[] xyz = s.Split(',');
-        Vector3 v3 = new Vector3(float.Parse(xyz[0]), float.Parse(xyz[1]), float.Parse(xyz[2]));
+        Vector3 v3 = new Vector3(float.Parse(xyz[0], CultureInfo.InvariantCulture), float.Parse(xyz[1], CultureInfo.InvariantCulture), float.Parse(xyz[2], CultureInfo.InvariantCulture));
 
         return v3;
     }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -8,6 +9,8 @@ public class BoardTests : GameTest
     [Fact]
     public void PlaySolvesTheFirstLevelByInput()
     {
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
         OpenLevel1();
         CFigure[] figs = Figures();
         Assert.Equal(3, figs.Length);
@@ -35,6 +38,7 @@ public class BoardTests : GameTest
         Assert.Equal(2, PlayerPrefs.GetInt("small_slam_lastLevel"));
         Assert.True(Played("positive"));
         Assert.Empty(Engine.errors);
+        CultureInfo.CurrentCulture = culture;
     }
 
 
