@@ -72,7 +72,7 @@ public class CFigControls : MonoBehaviour {
 			}
 			if (cc.scale < 1f) {
 				if ((cc.angle % 180) == 0 || cc.disableCtrlRotate) {
-					this.transform.DOLocalMove(cc.scaleDeltaPos[0], 0).SetRelative();
+					this.transform.localPosition += (Vector3)cc.scaleDeltaPos[0];
 					// Distance from the controls to the right half-edge of the canvas; under 110
 					// units the controls are moved left by the button offset plus 45 so they stay
 					// visible.
@@ -83,7 +83,7 @@ public class CFigControls : MonoBehaviour {
 						this.transform.localPosition = p;
 					}
 				} else {
-					this.transform.DOLocalMove(cc.scaleDeltaPos[1], 0).SetRelative();
+					this.transform.localPosition += (Vector3)cc.scaleDeltaPos[1];
 					// Same check against the top edge when the vertical layout is in use.
 					float delta = ((this.rt.rect.size.y) / 2) - this.transform.localPosition.y;
 					if (delta < 110){

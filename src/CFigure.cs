@@ -240,12 +240,11 @@ public class CFigure : MonoBehaviour {
         // Short hex forms are passed on to setElementColor with a "#" prefix. The previous tapok
         // is painted red before it is replaced, and the new one is painted white.
         string color = "f00";
-        if(filler != null) {
-            tapok = filler;
-            color =  "fff";
-        }
         if(tapok != null) {
             setElementColor(tapok, color);
+        }
+        if(filler != null) {
+            setElementColor(filler, "fff");
         }
         tapok = filler;
     }

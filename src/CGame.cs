@@ -248,6 +248,8 @@ public class CGame : MonoBehaviour, IPointerDownHandler {
             if(isFinished) {
                 onLevelsListClick();
             }else if(isPaused){
+                onCloseHintDialogClick();
+                onCloseNoConnectionDialogClick();
                 onResumeClick();
             }else{
                 onBtnHomeClick();
@@ -948,7 +950,7 @@ public class CGame : MonoBehaviour, IPointerDownHandler {
         pos.x = UnityEngine.Random.Range((int)(crect.min.x + FIGURES_POS_MARGIN + figSize.x / 2), (int)(crect.max.x - FIGURES_POS_MARGIN - figSize.x / 2));
         // The Y range runs from the canvas bottom up to just under the board's lower edge, both
         // inside the margin.
-        pos.y = UnityEngine.Random.Range((int)(crect.min.y + FIGURES_POS_MARGIN + figSize.y / 2), (int)(brect.min.y + FIGURES_POS_MARGIN - figSize.y / 2));
+        pos.y = UnityEngine.Random.Range((int)(crect.min.y + FIGURES_POS_MARGIN + figSize.y / 2), (int)(brect.min.y - FIGURES_POS_MARGIN - figSize.y / 2));
         return pos;
     }
 

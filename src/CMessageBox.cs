@@ -34,10 +34,10 @@ public class CMessageBox : MonoBehaviour {
 
 	public void hide(bool useFade) {
 		CUtility.Log ("call hide useFade:" + useFade);
+		// Stops a running show sequence so its fade-in and delayed auto-hide cannot run after this.
+		seq.Kill();
 		if (useFade) {
-			// Stops a running show sequence so its delayed auto-hide cannot fire after this. The
-			// fade is kept in seq too, so a show during it stops the fade and its move off screen.
-			seq.Kill();
+			// The fade is kept in seq too, so a show during it stops the fade and its move off screen.
             seq = DOTween.Sequence().Append(cg.DOFade (0, 0.3f)).OnComplete (() => {
                 // Moves off screen only after the fade ends.
                 transform.localPosition = new Vector2 (0, 1650);
