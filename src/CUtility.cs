@@ -80,8 +80,8 @@ public static class CUtility {
 	}
 
 	/// <summary>
-	/// Needs three comma-separated parts after stripping, read with a dot for decimals on any device
-	/// locale. Fewer throws IndexOutOfRangeException.
+	/// Needs three comma-separated parts after stripping (the F suffix too), read with a dot for
+	/// decimals on any device locale. Fewer throws IndexOutOfRangeException.
 	/// </summary>
 	public static Vector3 parseStringToVector3(string s)
 	{
