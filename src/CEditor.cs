@@ -86,7 +86,11 @@ public class CEditor : MonoBehaviour {
 	public void onChangeYpos(){
 		CUtility.Log("call onChangeYpos");
 		this.getBoard();
-		this.boardY = int.Parse(this.inpBoardYpos.text);
+		int newY;
+		if(!int.TryParse(this.inpBoardYpos.text, out newY)){
+			return;
+		}
+		this.boardY = newY;
 		float lastY, dY;
 		lastY = this.board.transform.localPosition.y;
 		// dY is how far the board moves; every figure is shifted by the same amount so it keeps
