@@ -148,21 +148,21 @@ public class CFigure : MonoBehaviour {
         string res = String.Empty;
         bool found = false;
         GameObject fills = transform.Find("fills").gameObject;
-        GameObject jackal;
+        GameObject filler;
 
         List<RaycastResult> results = new List<RaycastResult>();
         PointerEventData ped = new PointerEventData(EventSystem.current);
         for(int i = 0; i < fills.transform.childCount && found == false; i++) {
-            jackal = fills.transform.GetChild(i).gameObject;
-            ped.position =  Camera.main.WorldToScreenPoint(jackal.transform.position);
+            filler = fills.transform.GetChild(i).gameObject;
+            ped.position =  Camera.main.WorldToScreenPoint(filler.transform.position);
             EventSystem.current.RaycastAll(ped, results);
             
             foreach (var item in results) {
                 if(item.gameObject.tag.Equals("CELL_FILL")) {
-                    CUtility.Log("FILLER:" + jackal.name);
+                    CUtility.Log("FILLER:" + filler.name);
                     res = item.gameObject.transform.parent.name;
                     found = true;
-                    jackal.SetActive(false);
+                    filler.SetActive(false);
                     break;
                 }
             }
@@ -178,24 +178,24 @@ public class CFigure : MonoBehaviour {
             return;
         }
 
-        GameObject jackal;
+        GameObject filler;
         GameObject target;
 
         for(int i = 0; i < fills.transform.childCount; i++) {
-            jackal = fills.transform.GetChild(i).gameObject;
+            filler = fills.transform.GetChild(i).gameObject;
 
-            target = checkFiller(jackal);
+            target = checkFiller(filler);
 
             if(target != null) {
                 CUtility.Log("target " + target.name);
                 // This keeps the offset from the overlapping filler to the figure's pivot, so the
                 // filler lands on the cell centre and the rest of the figure keeps its shape. Only
                 // the first filler that touches a cell sets the snap.
-                Vector3 dpos = transform.position - jackal.transform.position;
+                Vector3 dpos = transform.position - filler.transform.position;
                 dpos = target.transform.position + dpos;
                 
                 CUtility.Log("findNearBoardCell DOMove");
-                transform.DOMove(dpos, 0.3f, false).OnComplete(()=> {
+                transform.DOMove(dpos, DURATION_SNAP, false).OnComplete(()=> {
                     if(playSound) {
                         AudioManager.instance.PlaySound("tap");
                     }
@@ -373,11 +373,11 @@ public class CFigure : MonoBehaviour {
 
     public void clearAllFillers() {
         CUtility.Log("call clearAllFillers");
-        GameObject jackal;
+        GameObject filler;
         for(int i = 0; i < fills.transform.childCount; i++) {
-            jackal = fills.transform.GetChild(i).gameObject;
+            filler = fills.transform.GetChild(i).gameObject;
             // An alpha of 00 hides every filler mark.
-            setElementColor(jackal, "FF000000");
+            setElementColor(filler, "FF000000");
         }
     }
 
@@ -393,14 +393,14 @@ public class CFigure : MonoBehaviour {
         int max = 25;
         Collider2D[] overlaps = new Collider2D[max];
         ContactFilter2D filter = new ContactFilter2D();
-        GameObject jackal;
+        GameObject filler;
         string color = String.Empty;
         bool flag = false;
         Collider2D col;
 
         for(int i = 0; i < fills.transform.childCount; i++) {
-            jackal = fills.transform.GetChild(i).gameObject;
-            col = jackal.GetComponent<Collider2D>();
+            filler = fills.transform.GetChild(i).gameObject;
+            col = filler.GetComponent<Collider2D>();
             max = col.OverlapCollider(filter, overlaps);
             // The colour strings are RRGGBBAA. A suffix of 00 makes the filler transparent and FF
             // makes it opaque red, marking a problem.
@@ -422,7 +422,7 @@ public class CFigure : MonoBehaviour {
                     }                    
                 }
             }                      
-            setElementColor(jackal, color);
+            setElementColor(filler, color);
         }
     }
 
