@@ -115,7 +115,7 @@ public class CEditor : MonoBehaviour {
 		// rows to 4.
 		string nums = obj.name.Replace("btnBoard", string.Empty);
 		GameObject res_obj = (GameObject) Resources.Load("prefabs/boards/Board_" + nums, typeof(GameObject));
-		GameObject newShape = (GameObject) Instantiate(res_obj);
+		GameObject newShape = Instantiate(res_obj);
 		newShape.name = "Board";
 		newShape.transform.SetParent(this.canvas.transform);
 		newShape.transform.localPosition = new Vector2(0,0);
@@ -134,7 +134,7 @@ public class CEditor : MonoBehaviour {
 		// createFiguresList to parse back.
 		string nums = obj.name.Replace("btn", string.Empty);
 		GameObject res_obj = (GameObject) Resources.Load("prefabs/figures/" + FIGURE_NAME_MASK + nums, typeof(GameObject));
-		GameObject newShape = (GameObject) Instantiate(res_obj);
+		GameObject newShape = Instantiate(res_obj);
 		newShape.name = FIGURE_NAME_MASK + nums;
 		newShape.transform.SetParent(this.canvas.transform);
 		newShape.transform.position = Vector3.zero;

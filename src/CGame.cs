@@ -275,7 +275,7 @@ public class CGame : MonoBehaviour, IPointerDownHandler {
                         // figure root, so fill objects must sit exactly two levels below the
                         // CFigure.
                         if(obj == null && tg.name.Contains("fill_")) {
-                            obj = (GameObject)tg.transform.parent.parent.gameObject;
+                            obj = tg.transform.parent.parent.gameObject;
                             CUtility.Log("Captured " + obj + " pos: " + obj.transform.localPosition);
                             // Moving the figure under the canvas and giving it a high sibling
                             // index draws it above the other figures while it is dragged.
@@ -386,7 +386,7 @@ public class CGame : MonoBehaviour, IPointerDownHandler {
                     move_delta = 35f;
                     rot_delta = 0.03f;
                     CFigure figComp = fig.gameObject.GetComponent<CFigure>();
-                    Vector2 curpos = (Vector2)fig.localPosition;
+                    Vector2 curpos = fig.localPosition;
                     Vector3 currot = fig.localRotation.eulerAngles;
                     
                     Vector2 target = CUtility.parseStringToVector2(figComp.data.GetField("target").ToString());
@@ -395,7 +395,7 @@ public class CGame : MonoBehaviour, IPointerDownHandler {
                     // Figures 9 and 10 are compared by their world-space "center" child against
                     // target2. World units are much smaller, so their threshold is 0.4.
                     if(figComp.number == 9 || figComp.number == 10) {
-                        curpos = (Vector2)fig.Find("center").position;
+                        curpos = fig.Find("center").position;
                         target = CUtility.parseStringToVector2(figComp.data.GetField("target2").ToString());
                         move_delta = 0.4f;
                     }
@@ -556,7 +556,7 @@ public class CGame : MonoBehaviour, IPointerDownHandler {
         CUtility.Log("call createImageObject json:" + json.ToString());
         int number = (int)json.GetField("n").i;
         GameObject obj = Resources.Load<GameObject>(PREFAB_FIGURES + number);
-        GameObject figure = (GameObject)GameObject.Instantiate(obj);
+        GameObject figure = GameObject.Instantiate(obj);
         figure.name = FIGURE_HINT_NAME + json.GetField("n").i;
         
         figure.transform.SetParent(canvas.transform);
@@ -593,7 +593,7 @@ public class CGame : MonoBehaviour, IPointerDownHandler {
         GameObject obj = new GameObject();
         obj.name = FIGURE_HINT_NAME + json.GetField("n").i;
         Texture2D tex = Resources.Load<Texture2D>(imgFile);     
-        Image img = obj.AddComponent<Image>() as Image;
+        Image img = obj.AddComponent<Image>();
         img.sprite = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f));
         img.color = Color.red;
         RectTransform rTran = obj.GetComponent<RectTransform>();
@@ -670,7 +670,7 @@ public class CGame : MonoBehaviour, IPointerDownHandler {
             y -= CConstants.BANNER_HEIGHT;
         }
         GameObject obj = Resources.Load<GameObject>(PREFAB_BOARDS + rows);
-        board = (GameObject)GameObject.Instantiate(obj);
+        board = GameObject.Instantiate(obj);
         board.name = "Board";
         board.transform.SetParent(canvas.transform);
         board.transform.localPosition = new Vector2(0, y);
@@ -743,7 +743,7 @@ public class CGame : MonoBehaviour, IPointerDownHandler {
                 n = (int)json.GetField("n").i;
                 CUtility.Log("Create new figure n:" + n);
                 GameObject obj = Resources.Load<GameObject>(PREFAB_FIGURES + n);
-                fig = (GameObject)GameObject.Instantiate(obj);
+                fig = GameObject.Instantiate(obj);
                 figComp = fig.GetComponent<CFigure>();
                 figComp.number = n;
 
@@ -767,7 +767,7 @@ public class CGame : MonoBehaviour, IPointerDownHandler {
                 // The target2 world position of the centre is read while the figure is still at
                 // its solved pose.
                 if(figComp.number == 9 || figComp.number == 10) {
-                    boardPos = (Vector3)fig.transform.Find("center").transform.position;
+                    boardPos = fig.transform.Find("center").transform.position;
                     
                     json.SetField("target2", boardPos.ToString());
                 }
@@ -928,7 +928,7 @@ public class CGame : MonoBehaviour, IPointerDownHandler {
     public bool checkBoardCellFinish(GameObject cell) {
         CUtility.Log("call findObjectForRay cell:" + cell.name +  " pos:" + cell.transform.position);
         bool isFigureFounded = false;
-        Vector2 dir = (Vector2)cell.transform.TransformDirection(Vector3.forward);
+        Vector2 dir = cell.transform.TransformDirection(Vector3.forward);
         
         RaycastHit2D[] hits = Physics2D.RaycastAll(cell.transform.position, dir, Mathf.Infinity);
         
