@@ -306,9 +306,7 @@ public class CFigure : MonoBehaviour {
     }
 
     public ControlsConfig getControlsPosition() {        
-        Quaternion rot = transform.rotation;
-        Vector3 eulerAngle = rot.eulerAngles;
-        int angle = (int)eulerAngle.z;
+        int angle = (int)transform.rotation.eulerAngles.z;
 
         cfg.angle = angle;
         cfg.scale = transform.localScale.x;
@@ -325,9 +323,7 @@ public class CFigure : MonoBehaviour {
     public Vector2 getFigureSize() {
         Vector2 sizeDelta;
 
-        Quaternion rot = transform.rotation;
-        Vector3 eulerAngle = rot.eulerAngles;
-        int angle = (int)eulerAngle.z;
+        int angle = (int)transform.rotation.eulerAngles.z;
         float tmp = 0;
 
         sizeDelta = figure.GetComponent<RectTransform>().sizeDelta;

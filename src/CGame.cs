@@ -481,7 +481,7 @@ public class CGame : MonoBehaviour, IPointerDownHandler {
         if(nextLevel <= levelsCount) {
             String taskConf = CAppConfig.stage[nextLevel - 1];
             PlayerPrefs.SetInt("curLevel", nextLevel);
-            PlayerPrefs.SetString("taskConf", CAppConfig.stage[nextLevel - 1]);
+            PlayerPrefs.SetString("taskConf", taskConf);
             onReloadClick();
         } else {
             Initiate.Fade("Menu", Color.black, 3f);

@@ -24,9 +24,8 @@ public class CList : MonoBehaviour {
 
 		unlockLevelsButtons();
 
-		float banh = CConstants.BANNER_HEIGHT;
 		// Moves the panel down by the banner height so the banner does not cover it.
-		GameObject.Find ("Panel").transform.localPosition = new Vector2 (0, -banh);
+		GameObject.Find ("Panel").transform.localPosition = new Vector2 (0, -CConstants.BANNER_HEIGHT);
 
 		sr = GameObject.Find ("ScrollView").GetComponent<ScrollRect> ();
 		// Restores the position that onItemClick saved, so coming back from a level returns to the
@@ -55,10 +54,8 @@ public class CList : MonoBehaviour {
         GameObject oPanel = GameObject.Find("Content");
         CLevelItem lvlItem;
         Transform tf;
-        int cnt = levelsCount;
-
         // The loop runs over the actual Content children, not the configured levelsCount.
-        cnt = oPanel.transform.childCount;
+        int cnt = oPanel.transform.childCount;
         for (int i = 0; i < cnt; i++) {
             tf = oPanel.transform.GetChild(i);
             if (tf != null) {

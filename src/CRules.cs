@@ -6,8 +6,7 @@ public class CRules : MonoBehaviour {
 	// Use this for initialization
 	void Start () {
 		// Shifts the panel down by the banner height so the banner does not overlap it.
-		float banh = CConstants.BANNER_HEIGHT;
-		GameObject.Find ("Panel").transform.localPosition = new Vector2 (0, -banh);
+		GameObject.Find ("Panel").transform.localPosition = new Vector2 (0, -CConstants.BANNER_HEIGHT);
 	}
 
 	// Update is called once per frame

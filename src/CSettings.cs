@@ -11,8 +11,7 @@ public class CSettings : MonoBehaviour {
 
 	// Use this for initialization
 	void Start () {
-		float banh = CConstants.BANNER_HEIGHT;
-		GameObject.Find ("Panel").transform.localPosition = new Vector2 (0, -banh);
+		GameObject.Find ("Panel").transform.localPosition = new Vector2 (0, -CConstants.BANNER_HEIGHT);
 
         // The sliders start from the current AudioManager volumes.
         masterSlider.value = AudioManager.instance.masterVolume;

@@ -26,7 +26,6 @@ public static class CUtility {
 	{
 		Log("call loadCfgFile: " + filename);
 
-		JSONObject result = null;
 		string sJson = "{}";
 
 		if (!string.IsNullOrEmpty(filename))
@@ -38,9 +37,7 @@ public static class CUtility {
 			}
 		}
 
-		result = new JSONObject(sJson);
-
-		return result;
+		return new JSONObject(sJson);
 	}
 
 	/// <summary>

@@ -12,7 +12,6 @@ public static class Config {
     {
         Debug.Log("call loadCfgFile: " + cfgName);
 
-        JSONObject result = null;
         string sJson = "{}";
 
         if (cfgName != null && cfgName != string.Empty)
@@ -25,9 +24,7 @@ public static class Config {
             }
         }
 
-        result = new JSONObject(sJson);
-
-        return result;
+        return new JSONObject(sJson);
     }
 
     public static void load()
