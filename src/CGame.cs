@@ -500,7 +500,7 @@ public class CGame : MonoBehaviour, IPointerDownHandler {
             // saved.
             status = PlayerPrefs.GetFloat("musicVolume2", 1f);
         }
-        AudioManager.instance.SetVolume("musicVolume", status);
+        AudioManager.instance.SetVolume(AudioManager.MUSIC_VOLUME_NAME, status);
         switchSoundStatusIcon(btnMusic, status > 0);
     }
     
@@ -514,7 +514,7 @@ public class CGame : MonoBehaviour, IPointerDownHandler {
         }else{
             status = PlayerPrefs.GetFloat("sfxVolume2", 1f);
         }
-        AudioManager.instance.SetVolume("sfxVolume", status);
+        AudioManager.instance.SetVolume(AudioManager.SFX_VOLUME_NAME, status);
         switchSoundStatusIcon(btnEffects, status > 0);
     }
 
@@ -873,7 +873,7 @@ public class CGame : MonoBehaviour, IPointerDownHandler {
         // it.
         foreach (Transform fig in canvas.transform) {
             GameObject obj = fig.gameObject;   
-            if(obj.activeSelf && obj.name.Contains("Figure_")) {
+            if(obj.activeSelf && obj.name.Contains(FIGURE_NAME_MASK)) {
                 CFigure cFigure = obj.GetComponent<CFigure>();
                 cFigure.isOK = true;
                 cFigure.checkFillersForOverlap();
@@ -933,7 +933,7 @@ public class CGame : MonoBehaviour, IPointerDownHandler {
         RaycastHit2D[] hits = Physics2D.RaycastAll(cell.transform.position, dir, Mathf.Infinity);
         
         foreach(RaycastHit2D hit in hits) {
-            if(hit.transform.name.Contains("Figure_")) {
+            if(hit.transform.name.Contains(FIGURE_NAME_MASK)) {
                 isFigureFounded = true;
                 break;
             }

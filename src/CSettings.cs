@@ -29,7 +29,7 @@ public class CSettings : MonoBehaviour {
 
     public void onChangeMasterSlider() {
         Debug.Log("call onChangeMasterSlider "+ masterSlider.value);
-        AudioManager.instance.SetVolume("masterVolume", masterSlider.value);
+        AudioManager.instance.SetVolume(AudioManager.MASTER_VOLUME_NAME, masterSlider.value);
         // Playing a sound after each change lets the player hear the new level.
         AudioManager.instance.PlaySound("pop");
     }
@@ -38,14 +38,14 @@ public class CSettings : MonoBehaviour {
     {
         Debug.Log("call onChangeMusicSlider "+ musSlider.value);
 
-        AudioManager.instance.SetVolume("musicVolume", musSlider.value);
+        AudioManager.instance.SetVolume(AudioManager.MUSIC_VOLUME_NAME, musSlider.value);
         AudioManager.instance.PlaySound("pop");
     }
 
     public void onChangeSfxSlider()
     {
         Debug.Log("call onChangeSfxSlider " + sfxSlider.value);
-        AudioManager.instance.SetVolume("sfxVolume", sfxSlider.value);
+        AudioManager.instance.SetVolume(AudioManager.SFX_VOLUME_NAME, sfxSlider.value);
         AudioManager.instance.PlaySound("pop");
     }
 
