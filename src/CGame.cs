@@ -791,7 +791,7 @@ public class CGame : MonoBehaviour, IPointerDownHandler {
     
     private void placeFiguresOnBoard(List<JSONObject> figs) {
         CUtility.Log("call placeFiguresOnBoard");
-        int spacing = SIBLING_INACTIVE;
+        int spacing = 20;
         int dividerCount = 2;
         int fwidth = 0;
         ArrayList row = new ArrayList(2);
